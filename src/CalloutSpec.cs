@@ -8,5 +8,5 @@ public record CalloutSpec(
     PadTarget Target,
     string ButtonGlyph,
     string TapLabel,
-    string HoldLabel,
-    bool IsLeft);
+    string? HoldLabel = null,
+    bool IsLeft = true);

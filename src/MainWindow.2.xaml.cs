@@ -12,9 +12,6 @@ namespace AlvoFen;
 
 public partial class MainWindow : Window
 {
-    private record CalloutRowUI(int SlotIndex, bool IsLeft, Border RowBorder, TextBlock ActionText,
-                                TextBlock KeyBadgeText, TextBlock GlyphText, Ellipse HoldRing);
-
     private record KbCap(string Input, Border Box, TextBlock TopText, TextBlock MapText, int Code);
 
     private record PadSpot(PadTarget T, double X, double Y, double R, string Text, bool Rect = false);

@@ -176,6 +176,6 @@ namespace AlvoFen
             }
             catch (Exception) { }
         }
-        internal static string ci(double x) => x.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+        internal static string Fmt(double x) => x.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
     }
 }

@@ -18,6 +18,7 @@ public enum ControllerType
 public enum GtaLayoutId
 {
     Custom,
+    None = Custom,
     AlvoFen,
     Default,
     Classic,

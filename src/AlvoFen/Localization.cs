@@ -93,6 +93,7 @@ namespace AlvoFen
                 ["Paused"] = "PAUSED · [Win / `] to Resume",
                 ["WaitingGame"] = "PAUSED · Waiting for Game",
                 ["Settings"] = "SETTINGS",
+                ["ClickToPickGame"] = "🎮 Pick a running game…",
                 ["DriverReady"] = "✓ ViGEmBus Ready",
                 ["DriverMissing"] = "⚠ Install ViGEmBus",
                 ["CheckUpdates"] = "⟳ Check Updates",

@@ -38,7 +38,7 @@ public partial class MainWindow : Window
     }
     private void DriverBtn_Click(object sender, RoutedEventArgs e)
     {
-        new SystemSetupWindow(install: !DriverHelper.IsViGEmInstalled()) { Owner = this }.ShowDialog();
+        new SystemSetupWindow(driverMissing: !DriverHelper.IsViGEmInstalled()) { Owner = this }.ShowDialog();
         RefreshDriverBadge();
     }
 

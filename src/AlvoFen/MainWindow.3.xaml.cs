@@ -178,7 +178,7 @@ namespace AlvoFen
 
             {
                 var presetSelectorBtn = new Button { Content = "🎮  Open 4-Preset Selector Wizard (1/4 ★ TALNORIX NOW Pad · 2/4 Default · 3/4 Classic · 4/4 Left-Handed)", HorizontalAlignment = HorizontalAlignment.Left, Padding = new Thickness(14, 7, 14, 7), Margin = new Thickness(0, 6, 0, 6) };
-                presetSelectorBtn.Click += (_, __) => { new ControllerSettingsWindow(prof.Clone()) { Owner = this }.ShowDialog(); };
+                presetSelectorBtn.Click += (_, __) => ShowLayoutPickerDialog();
                 card.Children.Add(presetSelectorBtn);
             }
 
@@ -240,9 +240,9 @@ namespace AlvoFen
         }
         void ResetGta_Click(object s, RoutedEventArgs e)
         {
-            var id = _cur?.LayoutId is { } l && l != GtaLayoutId.Custom ? _cur.LayoutId : GtaLayoutId.Scheme1_Xbox;
+            var id = _cur?.LayoutId is { } l && l != GtaLayoutId.Custom ? _cur.LayoutId : GtaLayoutId.AlvoFen;
             var li = Profile.GtaLayouts.FirstOrDefault(x => x.Id == id) ?? Profile.GtaLayouts[0];
-            if (MessageBox.Show($"Restore Control Scheme '{li.SchemeName} ({li.Index}/3)' back to its default GTA 6 keybinds?", "Restore Default", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return;
+            if (MessageBox.Show($"Restore Control Scheme '{li.SchemeName} ({li.Index}/{Profile.GtaLayouts.Length})' back to its default GTA 6 keybinds?", "Restore Default", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return;
             SelectOrCreateGtaLayout(id, true);
         }
         void Import_Click(object s, RoutedEventArgs e)
@@ -313,6 +313,21 @@ namespace AlvoFen
             StatusText.Text = text;
             StatusPill.Background = new SolidColorBrush(color);
             if (_tray != null) _tray.Text = ("TALNORIX NOW Pad – " + text).Substring(0, Math.Min(63, ("TALNORIX NOW Pad – " + text).Length));
+        }
+
+        void ShowLicenses() => new LicensesWindow { Owner = this }.ShowDialog();
+
+        /// <summary>
+        /// Keeps the presets' pairing of mouse and keyboard movement: when the mouse takes a stick (released = false),
+        /// the bindings on that stick's four directions move to the same directions of the other stick.
+        /// </summary>
+        void ApplyMouseStickPresetFields(MouseStick stick, bool released)
+        {
+            if (released || stick == MouseStick.None || _cur == null) return;
+            var from = stick == MouseStick.Right ? PadTarget.RStickUp : PadTarget.LStickUp;
+            var to = stick == MouseStick.Right ? PadTarget.LStickUp : PadTarget.RStickUp;
+            foreach (var b in _cur.Bindings)
+                if (b.Target >= from && b.Target <= from + 3) b.Target = to + (b.Target - from);
         }
     }
 }
