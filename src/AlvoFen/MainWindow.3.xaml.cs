@@ -323,7 +323,7 @@ namespace AlvoFen
         /// </summary>
         void ApplyMouseStickPresetFields(MouseStick stick, bool released)
         {
-            if (released || stick == MouseStick.None || _cur == null) return;
+            if (released || stick == MouseStick.None) return;
             var from = stick == MouseStick.Right ? PadTarget.RStickUp : PadTarget.LStickUp;
             var to = stick == MouseStick.Right ? PadTarget.LStickUp : PadTarget.RStickUp;
             foreach (var b in _cur.Bindings)
