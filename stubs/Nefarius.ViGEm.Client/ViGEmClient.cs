@@ -28,8 +28,8 @@ namespace Nefarius.ViGEm.Client.Targets
         private readonly Dictionary<TButton, bool> _buttons = new();
         private readonly Dictionary<TSlider, byte> _sliders = new();
         private readonly Dictionary<TAxis, TAxisValue> _axes = new();
-        private DualShock4DPadDirection _dpad = DualShock4DPadDirection.None;
-        private byte _special;
+        protected DualShock4DPadDirection _dpad = DualShock4DPadDirection.None;
+        protected byte _special;
 
         public bool AutoSubmitReport { get; set; } = true;
         public bool IsConnected { get; private set; }
@@ -41,8 +41,6 @@ namespace Nefarius.ViGEm.Client.Targets
         public void SetButtonState(TButton button, bool pressed) { _buttons[button] = pressed; Changed(); }
         public void SetSliderValue(TSlider slider, byte value) { _sliders[slider] = value; Changed(); }
         public void SetAxisValue(TAxis axis, TAxisValue value) { _axes[axis] = value; Changed(); }
-        public void SetDPadDirection(DualShock4DPadDirection direction) { _dpad = direction; Changed(); }
-        public void SetSpecialButtonsFull(byte buttons) { _special = buttons; Changed(); }
 
         public void SubmitReport()
         {
@@ -51,7 +49,7 @@ namespace Nefarius.ViGEm.Client.Targets
                                     new Dictionary<TAxis, TAxisValue>(_axes), _dpad, _special);
         }
 
-        private void Changed() { if (AutoSubmitReport && IsConnected) SubmitReport(); }
+        protected void Changed() { if (AutoSubmitReport && IsConnected) SubmitReport(); }
     }
 
     public interface IXbox360Controller
@@ -80,7 +78,11 @@ namespace Nefarius.ViGEm.Client.Targets
 
     internal sealed class Xbox360Controller : VirtualPad<Xbox360Button, Xbox360Slider, Xbox360Axis, short>, IXbox360Controller { }
 
-    internal sealed class DualShock4Controller : VirtualPad<DualShock4Button, DualShock4Slider, DualShock4Axis, byte>, IDualShock4Controller { }
+    internal sealed class DualShock4Controller : VirtualPad<DualShock4Button, DualShock4Slider, DualShock4Axis, byte>, IDualShock4Controller
+    {
+        public void SetDPadDirection(DualShock4DPadDirection direction) { _dpad = direction; Changed(); }
+        public void SetSpecialButtonsFull(byte buttons) { _special = buttons; Changed(); }
+    }
 }
 
 namespace Nefarius.ViGEm.Client.Targets.Xbox360
