@@ -330,14 +330,15 @@ public sealed class Engine : IDisposable
             }
         }
 
+        if (down == false && code == 2 && _aimSwitchedFromOnFoot)
+        {
+            _aimSwitchedFromOnFoot = false;
+            CurrentScenario = "On Foot";
+            StateChanged?.Invoke();
+        }
+
         if (down == false && code != 0 && code < 256 && _swallowedDown[code])
         {
-            if (code == 2 && _aimSwitchedFromOnFoot)
-            {
-                _aimSwitchedFromOnFoot = false;
-                CurrentScenario = "On Foot";
-                StateChanged?.Invoke();
-            }
             _swallowedDown[code] = false;
             RecordKeyUp(code);
             return 1;
@@ -406,7 +407,8 @@ public sealed class Engine : IDisposable
 
                 Profile p;
                 CBind[] binds;
-                lock (_lock) { p = _profile!; binds = _binds; }
+                bool[] toggleState; int[] lastPress, lastTap, lastDoubleTap; long[] pulseUntil;
+                lock (_lock) { p = _profile!; binds = _binds; toggleState = _toggleState; lastPress = _lastPress; lastTap = _lastTap; lastDoubleTap = _lastDoubleTap; pulseUntil = _pulseUntil; }
                 if (p == null) continue;
 
                 uint btn = 0;
@@ -425,9 +427,9 @@ public sealed class Engine : IDisposable
                         if (((string.IsNullOrEmpty(b.Scenario) || b.Scenario.Equals("All", StringComparison.OrdinalIgnoreCase)) && ovCodes[code]) ||
                             (!string.IsNullOrEmpty(b.Scenario) && !b.Scenario.Equals("All", StringComparison.OrdinalIgnoreCase) && !b.Scenario.Equals(CurrentScenario, StringComparison.OrdinalIgnoreCase)))
                         {
-                            _lastPress[i] = _pressCount[code];
-                            _lastTap[i] = _tapCount[code];
-                            _lastDoubleTap[i] = _doubleTapCount[code];
+                            lastPress[i] = _pressCount[code];
+                            lastTap[i] = _tapCount[code];
+                            lastDoubleTap[i] = _doubleTapCount[code];
                             continue;
                         }
 
@@ -438,18 +440,18 @@ public sealed class Engine : IDisposable
                         {
                             case KeyActivator.Regular:
                                 isHeld = _down[code];
-                                if (_pressCount[code] != _lastPress[i]) { _lastPress[i] = _pressCount[code]; hardEvent = true; }
+                                if (_pressCount[code] != lastPress[i]) { lastPress[i] = _pressCount[code]; hardEvent = true; }
                                 break;
                             case KeyActivator.SingleTap:
-                                if (_tapCount[code] != _lastTap[i]) { _lastTap[i] = _tapCount[code]; hardEvent = true; }
+                                if (_tapCount[code] != lastTap[i]) { lastTap[i] = _tapCount[code]; hardEvent = true; }
                                 break;
                             case KeyActivator.LongHold:
                                 isHeld = _down[code] && (now - _downTick[code] >= 260);
-                                if (isHeld && _pressCount[code] != _lastPress[i]) { _lastPress[i] = _pressCount[code]; hardEvent = true; }
+                                if (isHeld && _pressCount[code] != lastPress[i]) { lastPress[i] = _pressCount[code]; hardEvent = true; }
                                 break;
                             case KeyActivator.DoubleTap:
                                 isHeld = _down[code] && _isDoubleTapHold[code];
-                                if (_doubleTapCount[code] != _lastDoubleTap[i]) { _lastDoubleTap[i] = _doubleTapCount[code]; hardEvent = true; }
+                                if (_doubleTapCount[code] != lastDoubleTap[i]) { lastDoubleTap[i] = _doubleTapCount[code]; hardEvent = true; }
                                 break;
                         }
 
@@ -457,21 +459,21 @@ public sealed class Engine : IDisposable
                         switch (b.Mode)
                         {
                             case BindMode.Hold:
-                                if (b.Activator == KeyActivator.SingleTap && hardEvent) _pulseUntil[i] = now + 90;
-                                else if (b.Activator == KeyActivator.DoubleTap && hardEvent) _pulseUntil[i] = now + 140;
-                                active = isHeld || now < _pulseUntil[i];
+                                if (b.Activator == KeyActivator.SingleTap && hardEvent) pulseUntil[i] = now + 90;
+                                else if (b.Activator == KeyActivator.DoubleTap && hardEvent) pulseUntil[i] = now + 140;
+                                active = isHeld || now < pulseUntil[i];
                                 break;
                             case BindMode.TapPulse:
-                                if (hardEvent) _pulseUntil[i] = now + 90;
-                                active = now < _pulseUntil[i];
+                                if (hardEvent) pulseUntil[i] = now + 90;
+                                active = now < pulseUntil[i];
                                 break;
                             case BindMode.HoldPulse:
-                                if (hardEvent) _pulseUntil[i] = now + 650;
-                                active = now < _pulseUntil[i];
+                                if (hardEvent) pulseUntil[i] = now + 650;
+                                active = now < pulseUntil[i];
                                 break;
                             case BindMode.Toggle:
-                                if (hardEvent) _toggleState[i] = !_toggleState[i];
-                                active = _toggleState[i];
+                                if (hardEvent) toggleState[i] = !toggleState[i];
+                                active = toggleState[i];
                                 break;
                             case BindMode.Turbo:
                                 active = isHeld && (now / Math.Max(10, b.TurboMs)) % 2 == 0;
