@@ -15,6 +15,7 @@ public class SystemSetupWindow : Window
     private readonly ProgressBar _bar;
     private readonly Button _installBtn;
     private readonly Button _skipBtn;
+    private bool _closed;
 
     public SystemSetupWindow(bool driverMissing)
     {
@@ -112,6 +113,7 @@ public class SystemSetupWindow : Window
             BorderBrush = Brushes.White
         };
         _installBtn.Click += InstallBtn_Click;
+        Closed += (_, _) => _closed = true;
 
         actionPanel.Children.Add(_skipBtn);
         actionPanel.Children.Add(_installBtn);
@@ -173,24 +175,32 @@ public class SystemSetupWindow : Window
             }
         }
 
-        // 2. Start Menu Shortcut
-        if (_startMenuChk.IsChecked == true)
+        try
         {
-            string startMenuPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "TALNORIX NOW Pad.lnk");
-            DriverHelper.CreateShortcut(startMenuPath, exePath, exeDir, "TALNORIX NOW Pad — GTA 6 Keyboard & Mouse to Xbox Controller");
-        }
+            // 2. Start Menu Shortcut
+            if (_startMenuChk.IsChecked == true)
+            {
+                string startMenuPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "TALNORIX NOW Pad.lnk");
+                DriverHelper.CreateShortcut(startMenuPath, exePath, exeDir, "TALNORIX NOW Pad — GTA 6 Keyboard & Mouse to Xbox Controller");
+            }
 
-        // 3. Desktop Shortcut
-        if (_desktopChk.IsChecked == true)
+            // 3. Desktop Shortcut
+            if (_desktopChk.IsChecked == true)
+            {
+                string desktopPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "TALNORIX NOW Pad.lnk");
+                DriverHelper.CreateShortcut(desktopPath, exePath, exeDir, "TALNORIX NOW Pad — GTA 6 Keyboard & Mouse to Xbox Controller");
+            }
+        }
+        catch (Exception ex)
         {
-            string desktopPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "TALNORIX NOW Pad.lnk");
-            DriverHelper.CreateShortcut(desktopPath, exePath, exeDir, "TALNORIX NOW Pad — GTA 6 Keyboard & Mouse to Xbox Controller");
+            MessageBox.Show("Could not create the shortcut:\n" + ex.Message, "TALNORIX NOW Pad Driver Setup", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         _bar.Value = 100;
         _status.Text = "Setup complete!";
         await System.Threading.Tasks.Task.Delay(250);
         
+        if (_closed) return; // closed from the title bar while setup ran: no dialog result to set
         DialogResult = true;
         Close();
     }
