@@ -31,7 +31,7 @@ public sealed class Engine : IDisposable
         {
             _profile = p;
             var list = new List<CBind>();
-            var m = new bool[4352];
+            var m = new bool[InputNames.Max];
             foreach (var b in p.Bindings)
             {
                 int c = InputNames.ToCode(b.Input);
@@ -314,7 +314,7 @@ public sealed class Engine : IDisposable
             case 0x208: code = 4; down = false; break;    // MBUTTONUP
             case 0x20B: code = (ms.mouseData >> 16) == 1 ? 5 : 6; down = true; break; // XBUTTON1/2
             case 0x20C: code = (ms.mouseData >> 16) == 1 ? 5 : 6; down = false; break;
-            case 0x20A: code = (short)(ms.mouseData >> 16) > 0 ? 4097 : 4098; down = true; break; // WHEEL up/down
+            case 0x20A: code = (short)(ms.mouseData >> 16) > 0 ? InputNames.WheelUp : InputNames.WheelDown; down = true; break; // WHEEL up/down
         }
         if (code > 0 && code < 256 && down.HasValue) _rawDown[code] = down.Value;
 
@@ -378,8 +378,8 @@ public sealed class Engine : IDisposable
         if (code != 0 && down == true && _mapped[code])
         {
             long now = Environment.TickCount64;
-            if (code == 0x1001) { _wheelUpUntil = now + 70; _pressCount[code]++; }      // wheel up -> pulse
-            else if (code == 0x1002) { _wheelDownUntil = now + 70; _pressCount[code]++; }
+            if (code == InputNames.WheelUp) { _wheelUpUntil = now + 70; _pressCount[code]++; }      // wheel up -> pulse
+            else if (code == InputNames.WheelDown) { _wheelDownUntil = now + 70; _pressCount[code]++; }
             else { RecordKeyDown(code); _swallowedDown[code] = true; }
             return 1;
         }
@@ -415,8 +415,8 @@ public sealed class Engine : IDisposable
                 double lt = 0, rt = 0, lx = 0, ly = 0, rx = 0, ry = 0;
                 bool on = Active;
 
-                _down[0x1001] = _rawDown[0x1001] = now < _wheelUpUntil;
-                _down[0x1002] = _rawDown[0x1002] = now < _wheelDownUntil;
+                _down[InputNames.WheelUp] = _rawDown[InputNames.WheelUp] = now < _wheelUpUntil;
+                _down[InputNames.WheelDown] = _rawDown[InputNames.WheelDown] = now < _wheelDownUntil;
 
                 if (on)
                 {
@@ -548,7 +548,7 @@ public sealed class Engine : IDisposable
     private bool[] ScenarioOverrides(CBind[] binds, string scenario)
     {
         if (binds == _ovBinds && string.Equals(scenario, _ovScenario, StringComparison.OrdinalIgnoreCase)) return _ovCodes;
-        var ov = new bool[4352];
+        var ov = new bool[InputNames.Max];
         foreach (var (code, b) in binds)
             if (!string.IsNullOrEmpty(b.Scenario) && b.Scenario.Equals(scenario, StringComparison.OrdinalIgnoreCase)) ov[code] = true;
         _ovCodes = ov; _ovBinds = binds; _ovScenario = scenario;
@@ -732,20 +732,20 @@ public sealed class Engine : IDisposable
 
     public string CurrentScenario { get; set; } = "On Foot";
 
-    public bool IsRawDown(int code) => code > 0 && code < 4352 && (_rawDown[code] || _down[code]);
+    public bool IsRawDown(int code) => code > 0 && code < InputNames.Max && (_rawDown[code] || _down[code]);
 
     private readonly object _lock = new();
     private Profile? _profile;
     private CBind[] _binds = Array.Empty<CBind>();
-    private bool[] _mapped = new bool[4352];
-    private readonly bool[] _down = new bool[4352];
-    private readonly bool[] _rawDown = new bool[4352];
-    private readonly int[] _pressCount = new int[4352];
-    private readonly int[] _tapCount = new int[4352];
-    private readonly int[] _doubleTapCount = new int[4352];
-    private readonly long[] _downTick = new long[4352];
-    private readonly bool[] _isDoubleTapHold = new bool[4352];
-    private readonly bool[] _swallowedDown = new bool[4352];
+    private bool[] _mapped = new bool[InputNames.Max];
+    private readonly bool[] _down = new bool[InputNames.Max];
+    private readonly bool[] _rawDown = new bool[InputNames.Max];
+    private readonly int[] _pressCount = new int[InputNames.Max];
+    private readonly int[] _tapCount = new int[InputNames.Max];
+    private readonly int[] _doubleTapCount = new int[InputNames.Max];
+    private readonly long[] _downTick = new long[InputNames.Max];
+    private readonly bool[] _isDoubleTapHold = new bool[InputNames.Max];
+    private readonly bool[] _swallowedDown = new bool[InputNames.Max];
     private bool[] _toggleState = Array.Empty<bool>();
     private int[] _lastPress = Array.Empty<int>();
     private int[] _lastTap = Array.Empty<int>();
@@ -774,7 +774,7 @@ public sealed class Engine : IDisposable
     private PadSnapshot _lastSent; private bool _hasSent;
     private Engine.CBind[]? _ovBinds;
     private string? _ovScenario;
-    private bool[] _ovCodes = new bool[4352];
+    private bool[] _ovCodes = new bool[InputNames.Max];
 
     private record struct CBind(int Code, Binding B);
 }

@@ -20,7 +20,7 @@ public static class InputNames
     public static string ToName(int code) => code switch
     {
         MOUSE_LEFT => "Mouse1", MOUSE_RIGHT => "Mouse2", MOUSE_MIDDLE => "Mouse3",
-        5 => "Mouse4", 6 => "Mouse5", MOUSE_WHEEL_UP => "WheelUp", MOUSE_WHEEL_DOWN => "WheelDown",
+        MOUSE_X1 => "Mouse4", MOUSE_X2 => "Mouse5", MOUSE_WHEEL_UP => "WheelUp", MOUSE_WHEEL_DOWN => "WheelDown",
         13 => "Return",
         _ => ((Keys)code).ToString(),
     };
