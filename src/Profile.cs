@@ -264,66 +264,66 @@ public class Profile
             // ---------------------------------------------------------
             // COLUMN 1: ON FOOT / EXPLORE
             // ---------------------------------------------------------
-            const string C1 = "On Foot";
-            Bind("Tab", PadTarget.LB, "Weapon Wheel / Holster (LB)", sc: C1);
-            Bind("Q", PadTarget.LB, "Take Cover (LB)", sc: C1);
-            Bind("W", PadTarget.LStickUp, "Move Forward (LS Up)", sc: C1);
-            Bind("E", PadTarget.RB, "Action / Horn (RB)", sc: C1);
-            Bind("R", PadTarget.X, "Reload / Melee (X)", sc: C1);
-            Bind("LControlKey", PadTarget.RS, "Crouch / Look Behind (R3)", sc: C1);
-            Bind("A", PadTarget.LStickLeft, "Move Left (LS Left)", sc: C1);
-            Bind("S", PadTarget.LStickDown, "Move Back (LS Down)", sc: C1);
-            Bind("D", PadTarget.LStickRight, "Move Right (LS Right)", sc: C1);
-            Bind("F", PadTarget.Y, "Enter Vehicle / Interact (Y)", sc: C1);
-            Bind("LShiftKey", PadTarget.LS, "Run / Sprint (L3)", sc: C1);
-            Bind("X", PadTarget.B, "Crouch / Rest / Cancel (B)", sc: C1);
-            Bind("C", PadTarget.RS, "Look Behind (R3)", sc: C1);
-            Bind("Space", PadTarget.A, "Jump / Climb (A)", sc: C1);
-            Bind("Mouse1", PadTarget.RT, "Shoot (RT)", sc: C1);
-            Bind("Mouse2", PadTarget.LT, "Aim / Interact (LT)", sc: C1);
-            Bind("Mouse3", PadTarget.RB, "Action / Cover (RB)", sc: C1);
-            Bind("WheelUp", PadTarget.Y, "Weapon Next (Y)", sc: C1);
-            Bind("WheelDown", PadTarget.Y, "Weapon Prev (Y)", sc: C1);
+            const string OnFoot = "On Foot";
+            Bind("Tab", PadTarget.LB, "Weapon Wheel / Holster (LB)", sc: OnFoot);
+            Bind("Q", PadTarget.LB, "Take Cover (LB)", sc: OnFoot);
+            Bind("W", PadTarget.LStickUp, "Move Forward (LS Up)", sc: OnFoot);
+            Bind("E", PadTarget.RB, "Action / Horn (RB)", sc: OnFoot);
+            Bind("R", PadTarget.X, "Reload / Melee (X)", sc: OnFoot);
+            Bind("LControlKey", PadTarget.RS, "Crouch / Look Behind (R3)", sc: OnFoot);
+            Bind("A", PadTarget.LStickLeft, "Move Left (LS Left)", sc: OnFoot);
+            Bind("S", PadTarget.LStickDown, "Move Back (LS Down)", sc: OnFoot);
+            Bind("D", PadTarget.LStickRight, "Move Right (LS Right)", sc: OnFoot);
+            Bind("F", PadTarget.Y, "Enter Vehicle / Interact (Y)", sc: OnFoot);
+            Bind("LShiftKey", PadTarget.LS, "Run / Sprint (L3)", sc: OnFoot);
+            Bind("X", PadTarget.B, "Crouch / Rest / Cancel (B)", sc: OnFoot);
+            Bind("C", PadTarget.RS, "Look Behind (R3)", sc: OnFoot);
+            Bind("Space", PadTarget.A, "Jump / Climb (A)", sc: OnFoot);
+            Bind("Mouse1", PadTarget.RT, "Shoot (RT)", sc: OnFoot);
+            Bind("Mouse2", PadTarget.LT, "Aim / Interact (LT)", sc: OnFoot);
+            Bind("Mouse3", PadTarget.RB, "Action / Cover (RB)", sc: OnFoot);
+            Bind("WheelUp", PadTarget.Y, "Weapon Next (Y)", sc: OnFoot);
+            Bind("WheelDown", PadTarget.Y, "Weapon Prev (Y)", sc: OnFoot);
 
             // ---------------------------------------------------------
             // COLUMN 2: IN VEHICLE / DRIVING
             // ---------------------------------------------------------
-            const string C2 = "Land / Water Vehicles";
-            Bind("W", PadTarget.RT, "Accelerate / Gas (RT)", sc: C2);
-            Bind("S", PadTarget.LT, "Brake / Reverse (LT)", sc: C2);
-            Bind("A", PadTarget.LStickLeft, "Steer Left (LS Left)", sc: C2);
-            Bind("D", PadTarget.LStickRight, "Steer Right (LS Right)", sc: C2);
-            Bind("Space", PadTarget.RB, "Handbrake (RB)", sc: C2);
-            Bind("E", PadTarget.LS, "Horn / Siren (L3)", sc: C2);
-            Bind("Q", PadTarget.DLeft, "Next Radio Station", sc: C2);
-            Bind("Mouse2", PadTarget.LB, "Drive-by Aim (LB)", sc: C2);
-            Bind("Mouse1", PadTarget.RB, "Drive-by Shoot (RB while aiming)", sc: C2);
-            Bind("F", PadTarget.Y, "Exit Vehicle (Y)", sc: C2);
-            Bind("C", PadTarget.RS, "Look Behind (R3)", sc: C2);
+            const string Vehicles = "Land / Water Vehicles";
+            Bind("W", PadTarget.RT, "Accelerate / Gas (RT)", sc: Vehicles);
+            Bind("S", PadTarget.LT, "Brake / Reverse (LT)", sc: Vehicles);
+            Bind("A", PadTarget.LStickLeft, "Steer Left (LS Left)", sc: Vehicles);
+            Bind("D", PadTarget.LStickRight, "Steer Right (LS Right)", sc: Vehicles);
+            Bind("Space", PadTarget.RB, "Handbrake (RB)", sc: Vehicles);
+            Bind("E", PadTarget.LS, "Horn / Siren (L3)", sc: Vehicles);
+            Bind("Q", PadTarget.DLeft, "Next Radio Station", sc: Vehicles);
+            Bind("Mouse2", PadTarget.LB, "Drive-by Aim (LB)", sc: Vehicles);
+            Bind("Mouse1", PadTarget.RB, "Drive-by Shoot (RB while aiming)", sc: Vehicles);
+            Bind("F", PadTarget.Y, "Exit Vehicle (Y)", sc: Vehicles);
+            Bind("C", PadTarget.RS, "Look Behind (R3)", sc: Vehicles);
 
             // ---------------------------------------------------------
             // COLUMN 3: MELEE / HAND-TO-HAND COMBAT
             // ---------------------------------------------------------
-            const string C3 = "Melee";
-            Bind("Mouse1", PadTarget.B, "Punch / Melee Attack (B)", sc: C3);
-            Bind("Space", PadTarget.X, "Dodge / Evade / Counter (X)", sc: C3);
-            Bind("Mouse2", PadTarget.LT, "Lock-On Combat Target (LT)", sc: C3);
-            Bind("R", PadTarget.B, "Heavy Attack / Finisher (B)", sc: C3);
-            Bind("W", PadTarget.LStickUp, "Step Forward", sc: C3);
-            Bind("S", PadTarget.LStickDown, "Step Back", sc: C3);
-            Bind("A", PadTarget.LStickLeft, "Strafe Left", sc: C3);
-            Bind("D", PadTarget.LStickRight, "Strafe Right", sc: C3);
+            const string Melee = "Melee";
+            Bind("Mouse1", PadTarget.B, "Punch / Melee Attack (B)", sc: Melee);
+            Bind("Space", PadTarget.X, "Dodge / Evade / Counter (X)", sc: Melee);
+            Bind("Mouse2", PadTarget.LT, "Lock-On Combat Target (LT)", sc: Melee);
+            Bind("R", PadTarget.B, "Heavy Attack / Finisher (B)", sc: Melee);
+            Bind("W", PadTarget.LStickUp, "Step Forward", sc: Melee);
+            Bind("S", PadTarget.LStickDown, "Step Back", sc: Melee);
+            Bind("A", PadTarget.LStickLeft, "Strafe Left", sc: Melee);
+            Bind("D", PadTarget.LStickRight, "Strafe Right", sc: Melee);
 
             // ---------------------------------------------------------
             // COLUMN 4: AIMING / SECOND WIND
             // ---------------------------------------------------------
-            const string C4 = "Aiming";
-            Bind("Mouse1", PadTarget.RT, "Fire Weapon (RT)", sc: C4);
-            Bind("Mouse2", PadTarget.LT, "Fine Aim / Zoom (LT)", sc: C4);
-            Bind("R", PadTarget.X, "Reload Weapon (X)", sc: C4);
-            Bind("LShiftKey", PadTarget.LS, "Hold Breath / Steady Scope (L3)", sc: C4);
-            Bind("Q", PadTarget.LB, "Cover / Peek (LB)", sc: C4);
-            Bind("Space", PadTarget.A, "Combat Roll (A)", sc: C4);
+            const string Aiming = "Aiming";
+            Bind("Mouse1", PadTarget.RT, "Fire Weapon (RT)", sc: Aiming);
+            Bind("Mouse2", PadTarget.LT, "Fine Aim / Zoom (LT)", sc: Aiming);
+            Bind("R", PadTarget.X, "Reload Weapon (X)", sc: Aiming);
+            Bind("LShiftKey", PadTarget.LS, "Hold Breath / Steady Scope (L3)", sc: Aiming);
+            Bind("Q", PadTarget.LB, "Cover / Peek (LB)", sc: Aiming);
+            Bind("Space", PadTarget.A, "Combat Roll (A)", sc: Aiming);
             return p;
         }
 
@@ -431,8 +431,8 @@ public class Profile
 
     private void AddVehicleDrivingBinds(PadTarget gas, PadTarget brake, PadTarget steerL, PadTarget steerR, PadTarget handbrake, PadTarget aim, PadTarget horn, PadTarget lookBehind)
     {
-        const string V = "Land / Water Vehicles";
-        void Bind(string key, PadTarget t, string note) => Bindings.Add(new Binding { Input = key, Target = t, Note = note, Activator = KeyActivator.Regular, Mode = BindMode.Hold, Scenario = V });
+        const string Vehicles = "Land / Water Vehicles";
+        void Bind(string key, PadTarget t, string note) => Bindings.Add(new Binding { Input = key, Target = t, Note = note, Activator = KeyActivator.Regular, Mode = BindMode.Hold, Scenario = Vehicles });
         Bind("W", gas,      $"Accelerate ({XboxLabel(gas)})");
         Bind("S", brake,    $"Brake / Reverse ({XboxLabel(brake)})");
         Bind("A", steerL,   $"Steer Left ({XboxLabel(steerL)})");
