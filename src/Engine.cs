@@ -621,13 +621,13 @@ public sealed class Engine : IDisposable
                 _ds4Pad.SetSliderValue(DualShock4Slider.LeftTrigger, s.LT);
                 _ds4Pad.SetSliderValue(DualShock4Slider.RightTrigger, s.RT);
 
-                byte ux = (byte)Math.Clamp((s.LX + 32768) / 257, 0, 255);
-                byte uy = (byte)Math.Clamp((-s.LY + 32768) / 257, 0, 255);
+                byte lsx = (byte)Math.Clamp((s.LX + 32768) / 257, 0, 255);
+                byte lsy = (byte)Math.Clamp((-s.LY + 32768) / 257, 0, 255);
                 byte rsx = (byte)Math.Clamp((s.RX + 32768) / 257, 0, 255);
                 byte rsy = (byte)Math.Clamp((-s.RY + 32768) / 257, 0, 255);
 
-                _ds4Pad.SetAxisValue(DualShock4Axis.LeftThumbX, ux);
-                _ds4Pad.SetAxisValue(DualShock4Axis.LeftThumbY, uy);
+                _ds4Pad.SetAxisValue(DualShock4Axis.LeftThumbX, lsx);
+                _ds4Pad.SetAxisValue(DualShock4Axis.LeftThumbY, lsy);
                 _ds4Pad.SetAxisValue(DualShock4Axis.RightThumbX, rsx);
                 _ds4Pad.SetAxisValue(DualShock4Axis.RightThumbY, rsy);
 

@@ -84,20 +84,20 @@ public partial class MainWindow : Window
         if (_sel == PadTarget.None || _cur == null) return;
 
         var curId = _cur.LayoutId == GtaLayoutId.None ? GtaLayoutId.Default : _cur.LayoutId;
-        var curLayout2 = Profile.GtaLayouts.FirstOrDefault(x => x.Id == curId) ?? Profile.GtaLayouts[0];
-        CalloutSpec? spec2 = curLayout2.Callouts.FirstOrDefault(c => c.Target == _sel);
+        var curLayout = Profile.GtaLayouts.FirstOrDefault(x => x.Id == curId) ?? Profile.GtaLayouts[0];
+        CalloutSpec? selSpec = curLayout.Callouts.FirstOrDefault(c => c.Target == _sel);
         string bt = ControllerNames.Glyph(_sel, _controllerType);
 
-        SelName.Text = spec2 != null
-            ? ControllerNames.FormatLabel(spec2.HoldLabel != null ? $"{spec2.TapLabel}  /  ◎ {spec2.HoldLabel}  [{bt}]" : $"{spec2.TapLabel}  [{bt}]", _controllerType)
+        SelName.Text = selSpec != null
+            ? ControllerNames.FormatLabel(selSpec.HoldLabel != null ? $"{selSpec.TapLabel}  /  ◎ {selSpec.HoldLabel}  [{bt}]" : $"{selSpec.TapLabel}  [{bt}]", _controllerType)
             : "Controller: " + ControllerNames.ButtonName(_sel, _controllerType);
 
         List<Binding> list = _cur.Bindings.Where(b => b.Target == _sel).ToList();
-        SelSub.Text = spec2?.HoldLabel != null
-            ? ControllerNames.FormatLabel($"Tap key = {spec2.TapLabel}  ·  Hold key = {spec2.HoldLabel} (or bind a dedicated Double-Tap / Long-Hold key below):", _controllerType)
+        SelSub.Text = selSpec?.HoldLabel != null
+            ? ControllerNames.FormatLabel($"Tap key = {selSpec.TapLabel}  ·  Hold key = {selSpec.HoldLabel} (or bind a dedicated Double-Tap / Long-Hold key below):", _controllerType)
             : $"{list.Count} keyboard/mouse binding(s) assigned:";
 
-        foreach (Binding b2 in list)
+        foreach (Binding b in list)
         {
             var pill = new Border
             {
@@ -111,14 +111,14 @@ public partial class MainWindow : Window
 
             var dock = new DockPanel();
             var rm = new Button { Content = "✕", Padding = new Thickness(6, 1, 6, 1), FontSize = 10.5 };
-            rm.Click += (_, _) => { _cur.Bindings.Remove(b2); Changed(); };
+            rm.Click += (_, _) => { _cur.Bindings.Remove(b); Changed(); };
             DockPanel.SetDock(rm, Dock.Right);
             dock.Children.Add(rm);
 
             var cbAct = new ComboBox
             {
                 ItemsSource = Enum.GetValues(typeof(KeyActivator)),
-                SelectedItem = b2.Activator,
+                SelectedItem = b.Activator,
                 Width = 92,
                 FontSize = 11,
                 Margin = new Thickness(4, 0, 4, 0)
@@ -127,8 +127,8 @@ public partial class MainWindow : Window
             {
                 if (cbAct.SelectedItem is KeyActivator act)
                 {
-                    b2.Activator = act;
-                    if (act == KeyActivator.DoubleTap && b2.Mode == BindMode.Hold) b2.Mode = BindMode.HoldPulse;
+                    b.Activator = act;
+                    if (act == KeyActivator.DoubleTap && b.Mode == BindMode.Hold) b.Mode = BindMode.HoldPulse;
                     Changed();
                 }
             };
@@ -137,7 +137,7 @@ public partial class MainWindow : Window
 
             dock.Children.Add(new TextBlock
             {
-                Text = InputNames.Pretty(b2.Input) + (b2.Mode == BindMode.HoldPulse ? " [◎ 650ms]" : ""),
+                Text = InputNames.Pretty(b.Input) + (b.Mode == BindMode.HoldPulse ? " [◎ 650ms]" : ""),
                 VerticalAlignment = VerticalAlignment.Center,
                 FontWeight = FontWeights.Bold,
                 FontSize = 12,

@@ -134,17 +134,17 @@ namespace AlvoFen
             Ellipse HoldRing
         );
 
-        private void cc(double X, double Y, double H, double T)
+        private void DrawPalmSilhouette(double baseX, double baseY, double height, double tiltX)
         {
             try
             {
                 var innerBrush = new SolidColorBrush(Color.FromArgb(0x30, 0x10, 0x05, 0x18));
-                double lastX = X + T;
-                double lastY = Y - H;
+                double lastX = baseX + tiltX;
+                double lastY = baseY - height;
 
-                var controlX = X + T * 0.4;
-                var controlY = Y - H * 0.5;
-                var startData = FormattableString.Invariant($"M {X:0.#},{Y:0.#} Q {controlX:0.#},{controlY:0.#} {lastX:0.#},{lastY:0.#}");
+                var controlX = baseX + tiltX * 0.4;
+                var controlY = baseY - height * 0.5;
+                var startData = FormattableString.Invariant($"M {baseX:0.#},{baseY:0.#} Q {controlX:0.#},{controlY:0.#} {lastX:0.#},{lastY:0.#}");
                 var startPath = new System.Windows.Shapes.Path
                 {
                     Stroke = innerBrush,

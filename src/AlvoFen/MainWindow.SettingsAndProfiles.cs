@@ -78,16 +78,16 @@ namespace AlvoFen
             // ---------- Keyboard / processes ----------
             Sec(p, "WINDOWS KEY LOCK & TARGET GAME PROCESSES", out card);
             card.Children.Add(new TextBlock { Text = "Windows Key Lock / Unlock Behavior", FontSize = 12, Foreground = (Brush)FindResource("Dim"), Margin = new Thickness(0, 0, 0, 4) });
-            var unlockModeComboField = new ComboBox { ItemsSource = new[] { "Toggle Mode — Tap [Windows Key] or [`] to Lock / Unlock", "Hold Mode — Hold [Windows Key] or [`] to temporarily Unlock" }, SelectedIndex = (int)prof.UnlockMode, Width = 380, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 0, 0, 8) };
-            unlockModeComboField.SelectionChanged += (_, __) =>
+            var unlockModeCombo = new ComboBox { ItemsSource = new[] { "Toggle Mode — Tap [Windows Key] or [`] to Lock / Unlock", "Hold Mode — Hold [Windows Key] or [`] to temporarily Unlock" }, SelectedIndex = (int)prof.UnlockMode, Width = 380, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 0, 0, 8) };
+            unlockModeCombo.SelectionChanged += (_, __) =>
             {
-                if (unlockModeComboField.SelectedIndex >= 0)
+                if (unlockModeCombo.SelectedIndex >= 0)
                 {
-                    prof.UnlockMode = (UnlockMode)unlockModeComboField.SelectedIndex;
+                    prof.UnlockMode = (UnlockMode)unlockModeCombo.SelectedIndex;
                     Changed();
                 }
             };
-            card.Children.Add(unlockModeComboField);
+            card.Children.Add(unlockModeCombo);
             AddCheck(card, "Block unmapped keyboard keys from reaching the game while locked", prof.BlockUnmappedKeys, v => { prof.BlockUnmappedKeys = v; Changed(); });
             AddCheck(card, "Auto-pause remapping when none of the target processes below is focused", prof.OnlyWhenProcessFocused, v => { prof.OnlyWhenProcessFocused = v; Changed(); });
 
