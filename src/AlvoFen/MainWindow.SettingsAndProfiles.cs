@@ -182,7 +182,7 @@ namespace AlvoFen
                 card.Children.Add(presetSelectorBtn);
             }
 
-            card.Children.Add(new TextBlock { Text = "โปรแกรมนี้ไม่บันทึกและไม่ส่งปุ่มที่คุณกดไปที่ใด และไม่มีการอัปเดตอัตโนมัติ รุ่นใหม่ดาวน์โหลดได้จากเว็บของร้านเท่านั้น", FontSize = 11.5, Foreground = (Brush)FindResource("Dim"), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 8, 0, 2) });
+            card.Children.Add(new TextBlock { Text = Brand.PrivacyNote, FontSize = 11.5, Foreground = (Brush)FindResource("Dim"), TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 8, 0, 2) });
 
             StackPanel buttonsRow = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 12, 0, 0) };
             var driverBtn = new Button { Content = "🎮  Verify / Reinstall ViGEmBus Driver" };
