@@ -535,7 +535,7 @@ public sealed class Engine : IDisposable
                 }
                 else ax = ay = 0;
 
-                Submit((int)btn, lt, rt, lx, ly, rx, ry);
+                Submit(btn, lt, rt, lx, ly, rx, ry);
             }
         }
         finally
@@ -563,11 +563,11 @@ public sealed class Engine : IDisposable
 
     private static short Ax(double v) => (short)Math.Clamp(Math.Round(v * 32767), -32768, 32767);
 
-    private void Submit(int btnMask, double lt, double rt, double lx, double ly, double rx, double ry)
+    private void Submit(uint btnMask, double lt, double rt, double lx, double ly, double rx, double ry)
     {
         var s = new PadSnapshot
         {
-            ButtonsMask = (uint)btnMask,
+            ButtonsMask = btnMask,
             LT = (byte)Math.Round(Math.Clamp(lt, 0, 1) * 255),
             RT = (byte)Math.Round(Math.Clamp(rt, 0, 1) * 255),
             LX = Ax(lx), LY = Ax(ly), RX = Ax(rx), RY = Ax(ry)
@@ -772,7 +772,7 @@ public sealed class Engine : IDisposable
     private IDualShock4Controller? _ds4Pad;
     public PadSnapshot Snapshot;
     private PadSnapshot _lastSent; private bool _hasSent;
-    private Engine.CBind[]? _ovBinds;
+    private CBind[]? _ovBinds;
     private string? _ovScenario;
     private bool[] _ovCodes = new bool[InputNames.Max];
 
