@@ -296,7 +296,7 @@ public partial class MainWindow : Window
     private void RemoveBinding_Click(object s, RoutedEventArgs e)
     {
         foreach (Binding b in Grid.SelectedItems.OfType<Binding>().ToList()) _cur.Bindings.Remove(b);
-        FilterBox_TextChanged(null!, null!);
+        ApplyBindingsFilter();
         Changed();
     }
 }

@@ -124,7 +124,7 @@ namespace AlvoFen
             base.OnClosed(e);
         }
 
-        private partial record CalloutRowUI(
+        private record CalloutRowUI(
             int SlotIndex,
             bool IsLeft,
             Border RowBorder,

@@ -213,17 +213,16 @@ public partial class MainWindow : Window
         _spotTexts.Clear();
         foreach (var s in Spots)
         {
-            System.Windows.FrameworkElement fe;
+            System.Windows.Shapes.Shape shape;
             if (s.Rect == false)
             {
-                fe = new System.Windows.Shapes.Ellipse { Width = s.R * 2, Height = s.R * 2 };
+                shape = new System.Windows.Shapes.Ellipse { Width = s.R * 2, Height = s.R * 2 };
             }
             else
             {
-                fe = new System.Windows.Shapes.Rectangle { Width = s.R * 2.5, Height = s.R * 1.2, RadiusX = 5, RadiusY = 5 };
+                shape = new System.Windows.Shapes.Rectangle { Width = s.R * 2.5, Height = s.R * 1.2, RadiusX = 5, RadiusY = 5 };
             }
 
-            var shape = (System.Windows.Shapes.Shape)fe;
             shape.Fill = DarkBtnFill; // dark stealth default
             shape.Stroke = DefStroke;
             shape.StrokeThickness = 1.5;

@@ -6,7 +6,7 @@ namespace AlvoFen {
     /// <summary>
     /// MainWindow
     /// </summary>
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public partial class MainWindow : System.Windows.Window {
 
         private void BuildKeyboardAndMouse() {
             KbCanvas.Children.Clear();
@@ -91,9 +91,7 @@ namespace AlvoFen {
                         new KeySpec("Space", "Space", 6.3),
                         new KeySpec("R-Alt", "RMenu", 1.4),
                         new KeySpec("R-Ctrl", "RControlKey", 1.4)}));
-            foreach (var row in rows) {
-                var y = row.Y;
-                var keys = row.Keys;
+            foreach (var (y, keys) in rows) {
                 var x = 14.0;
                 foreach (var k in keys) {
                     var capW = (k.W * 44) + ((k.W - 1) * 4);
@@ -225,9 +223,9 @@ namespace AlvoFen {
                     cap.Box.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0x45, 0x2A, 0x20));
                     cap.Box.BorderBrush = ((cap.Input == this._selKeyInput) ? SelStroke : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0xC8, 0x92, 0x2A)));
                 } else {
-                    var matching = this._cur.Bindings.Where((System.Func<Binding, bool>)((Binding b) => (string.Equals(b.Input, cap.Input, System.StringComparison.OrdinalIgnoreCase) && (b.Target != PadTarget.None)))).ToList();
+                    var matching = this._cur.Bindings.Where(b => (string.Equals(b.Input, cap.Input, System.StringComparison.OrdinalIgnoreCase) && (b.Target != PadTarget.None))).ToList();
                     var has = (matching.Count > 0);
-                    cap.MapText.Text = (has ? string.Join("+", matching.Select((System.Func<Binding, string>)((Binding b) => InputNames.ShortTarget(b.Target, this._controllerType)))) : "—");
+                    cap.MapText.Text = (has ? string.Join("+", matching.Select(b => InputNames.ShortTarget(b.Target, this._controllerType))) : "—");
                     cap.MapText.Foreground = (has ? new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0x3D, 0xDC, 0x97)) : ((System.Windows.Media.Brush)(this.FindResource("Dim"))));
                     cap.Box.Background = (has ? MappedCapBg : UnmappedCapBg);
                     cap.Box.BorderBrush = ((cap.Input == this._selKeyInput) ? SelStroke : new System.Windows.Media.SolidColorBrush((has ? System.Windows.Media.Color.FromRgb(0x3D, 0xDC, 0x97) : System.Windows.Media.Color.FromRgb(0x55, 0x33, 0x64))));
@@ -250,7 +248,7 @@ namespace AlvoFen {
                     "toggle while the virtual controller is running.";
                 return;
             }
-            var matching = this._cur.Bindings.Where((System.Func<Binding, bool>)((Binding b) => string.Equals(b.Input, this._selKeyInput, System.StringComparison.OrdinalIgnoreCase))).ToList();
+            var matching = this._cur.Bindings.Where(b => string.Equals(b.Input, this._selKeyInput, System.StringComparison.OrdinalIgnoreCase)).ToList();
             this.KbSelSub.Text = ((matching.Count == 0) ? ("No controller output assigned yet. Add one below (you can even bind one action on Single Tap " +
                 "and a different action on Long Hold or Double Tap!):") : ($"{matching.Count} controller action(s) bound to {InputNames.Pretty(this._selKeyInput)}:"));
             foreach (var b in matching) {
@@ -385,10 +383,10 @@ namespace AlvoFen {
                         && (this._cur.Mouse.Stick == MouseStick.Left)))) {
                 return "Mouse";
             }
-            var matching = this._cur.Bindings.Where((System.Func<Binding, bool>)((Binding b) => (b.Target == t))).Select((System.Func<Binding, string>)((Binding b) => {
+            var matching = this._cur.Bindings.Where(b => (b.Target == t)).Select(b => {
                     var displayKey = InputNames.Pretty(b.Input);
                     return (b.Activator == KeyActivator.SingleTap) ? (displayKey + "(Tap)") : ((b.Activator == KeyActivator.LongHold) ? (displayKey + "(Hold)") : ((b.Activator == KeyActivator.DoubleTap) ? (displayKey + "(2x)") : displayKey));
-                })).ToList();
+                }).ToList();
             return ((matching.Count == 0) ? "—" : string.Join(" / ", matching.Take(3)));
         }
     }

@@ -271,10 +271,9 @@ namespace AlvoFen
                 dock.Children.Add(label);
                 row.Child = dock;
 
-                string captured = cat;
                 row.MouseEnter += (_, _) =>
                 {
-                    if (_activeScenarioName != captured)
+                    if (_activeScenarioName != cat)
                     {
                         row.Background = new SolidColorBrush(Color.FromArgb(26, 255, 255, 255));
                         outerEllipse.Stroke = (Brush)FindResource("Accent");
@@ -282,14 +281,14 @@ namespace AlvoFen
                 };
                 row.MouseLeave += (_, _) =>
                 {
-                    if (_activeScenarioName != captured)
+                    if (_activeScenarioName != cat)
                     {
                         row.Background = Brushes.Transparent;
                         outerEllipse.Stroke = new SolidColorBrush(Color.FromArgb(140, 255, 255, 255));
                     }
                 };
 
-                row.MouseLeftButtonDown += (_, _) => SelectScenario(captured);
+                row.MouseLeftButtonDown += (_, _) => SelectScenario(cat);
 
                 PreviewList.Children.Add(row);
                 _previewRows.Add((cat, innerDot, label));
