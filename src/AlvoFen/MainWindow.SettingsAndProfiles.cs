@@ -220,8 +220,9 @@ namespace AlvoFen
         {
             if (_cur == null) return;
             string j = JsonSerializer.Serialize(_cur);
-            if (j == _lastJson) return; _lastJson = j;
-            _engine.SetProfile(_cur); try { _cur.Save(); } catch { } RefreshPadLabels();
+            if (j == _lastJson && !_saveFailed) return;
+            if (j != _lastJson) { _lastJson = j; _engine.SetProfile(_cur); }
+            try { _cur.Save(); _saveFailed = false; } catch { _saveFailed = true; } RefreshPadLabels();
         }
 
         void AddProfile(Profile p)

@@ -21,6 +21,7 @@ namespace AlvoFen
         private PadTarget _sel = PadTarget.DUp;
         private string? _selKeyInput;
         private string _lastJson = "";
+        private bool _saveFailed;
         private readonly Dictionary<PadTarget, Shape> _shapes = new();
         private readonly Dictionary<PadTarget, TextBlock> _spotTexts = new();
         private readonly List<CalloutRowUI> _calloutRows = new();
