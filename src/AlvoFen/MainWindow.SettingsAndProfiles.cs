@@ -235,8 +235,8 @@ namespace AlvoFen
         void Del_Click(object s, RoutedEventArgs e)
         {
             if (_cur == null || MessageBox.Show("Delete profile '" + _cur.Name + "'?", "TALNORIX NOW Pad", MessageBoxButton.YesNo) != MessageBoxResult.Yes) return;
-            try { File.Delete(_cur.FilePath); } catch { }
-            _profiles.Remove(_cur); if (_profiles.Count == 0) { var d = Profile.Gta6Default(); d.Save(); _profiles.Add(d); }
+            try { File.Delete(_cur.FilePath); } catch (Exception ex) { MessageBox.Show("Delete failed: " + ex.Message, "TALNORIX NOW Pad"); return; }
+            _profiles.Remove(_cur); _saveFailed = false; if (_profiles.Count == 0) { var d = Profile.Gta6Default(); d.Save(); _profiles.Add(d); }
             ProfileList.Items.Refresh(); ProfileList.SelectedIndex = 0;
         }
         void ResetGta_Click(object s, RoutedEventArgs e)
