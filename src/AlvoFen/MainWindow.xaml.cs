@@ -448,7 +448,7 @@ namespace AlvoFen
                 string.Equals(p.Name, info.ProfileName, StringComparison.OrdinalIgnoreCase));
             if (existing != null && resetToDefault)
             {
-                try { System.IO.File.Delete(existing.FilePath); } catch { }
+                try { System.IO.File.Delete(existing.FilePath); } catch (Exception ex) { MessageBox.Show("Delete failed: " + ex.Message, "TALNORIX NOW Pad"); return; }
                 int idx = _profiles.IndexOf(existing);
                 var fresh = Profile.CreateGta6Preset(id);
                 fresh.Save();
